@@ -366,3 +366,57 @@ namespace Westwind.Windows
     
     }
 }
+namespace Westwind.Windows.Dialogs
+{
+    /// <summary>
+    /// Small modal dialog that asks for one line of text
+    /// </summary>
+    public class InputForm : Form
+    {
+        private wwTextBox txtResult;
+
+        private InputForm(string message, string caption, string defaultText)
+        {
+            Label lblMessage = new Label();
+            lblMessage.Text = message;
+            lblMessage.SetBounds(12, 12, 300, 20);
+
+            txtResult = new wwTextBox();
+            txtResult.Text = defaultText;
+            txtResult.SetBounds(12, 36, 300, 20);
+
+            Button btnOk = new Button();
+            btnOk.Text = "OK";
+            btnOk.DialogResult = DialogResult.OK;
+            btnOk.SetBounds(156, 68, 75, 23);
+
+            Button btnCancel = new Button();
+            btnCancel.Text = "Cancel";
+            btnCancel.DialogResult = DialogResult.Cancel;
+            btnCancel.SetBounds(237, 68, 75, 23);
+
+            this.Text = caption;
+            this.ClientSize = new Size(324, 103);
+            this.Controls.AddRange(new Control[] { lblMessage, txtResult, btnOk, btnCancel });
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.MinimizeBox = false;
+            this.MaximizeBox = false;
+            this.AcceptButton = btnOk;
+            this.CancelButton = btnCancel;
+        }
+
+        /// <summary>
+        /// Shows the dialog and returns the text entered, or null when it is cancelled or closed
+        /// </summary>
+        public static object InputBox(string message, string caption, string defaultText)
+        {
+            using (InputForm form = new InputForm(message, caption, defaultText))
+            {
+                if (form.ShowDialog() != DialogResult.OK)
+                    return null;
+                return form.txtResult.Text;
+            }
+        }
+    }
+}
