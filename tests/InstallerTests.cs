@@ -46,9 +46,10 @@ static class Machine
     // Whether the throwaway application started within five seconds
     public static bool ApeStarted(string folder)
     {
-        for (int i = 0; i < 50 && !File.Exists(Path.Combine(folder, "started")); i++)
+        string mark = Path.Combine(folder, "started");
+        for (int i = 0; i < 50 && !File.Exists(mark); i++)
             Thread.Sleep(100);
-        return File.Exists(Path.Combine(folder, "started"));
+        return File.Exists(mark);
     }
 
     // Runs job while a timer answers the forms that it opens: the InputForm gets text and OK
@@ -56,7 +57,6 @@ static class Machine
     public static List<string> Answering(string text, Action job)
     {
         List<Form> answered = new List<Form>();
-        List<string> titles = new List<string>();
         using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
         {
             timer.Interval = 200;
@@ -66,7 +66,6 @@ static class Machine
                 if (form == null)
                     return;
                 answered.Add(form);
-                titles.Add(form.Text);
                 if (!(form is InputForm))
                     form.Close();
                 else if (text == null)
@@ -80,7 +79,7 @@ static class Machine
             timer.Start();
             job();
         }
-        return titles;
+        return answered.ConvertAll(f => f.Text);
     }
 }
 
