@@ -64,18 +64,21 @@ public class MyInstallerClass : System.Configuration.Install.Installer
 
         RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\ape", true);
         string path = rk.GetValue("path").ToString();
+        rk.Close();
         Directory.SetCurrentDirectory(path);
 
 
         RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("Software\\ape");
         string path1 = "\"" + rk1.GetValue("path").ToString() + "\"";
+        rk1.Close();
         try
         {
             Process p = new Process();
             p.StartInfo.FileName = "cacls.exe";
             p.StartInfo.Arguments = path1 + " /T /E /G Users:F";
             p.Start();
-            System.Threading.Thread.Sleep(5000);
+            p.WaitForExit();
+            p.Close();
         }
         catch { }
         
@@ -109,6 +112,7 @@ public class MyInstallerClass : System.Configuration.Install.Installer
 
         RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\ape", true);
         string path = rk.GetValue("path").ToString();
+        rk.Close();
         Directory.SetCurrentDirectory(path);
 
 
@@ -122,6 +126,12 @@ public class MyInstallerClass : System.Configuration.Install.Installer
         enc.DecryptFile(ref xmlDoc, "cfig.dat", "CONFIG_KEY");
 
         XmlNode root = xmlDoc.DocumentElement;
+        if (root == null)
+        {
+            Directory.SetCurrentDirectory(path);
+            Process.Start("ape.exe");
+            throw new InstallException("Uninstall Aborted!");
+        }
         XmlNode node1 = root.SelectSingleNode("./adminPassword");
         if (node1 == null)
             return;
@@ -177,6 +187,7 @@ namespace daldarel
         public bool createLocks() {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\daldarel", true);
             String path = rk.GetValue("path").ToString();
+            rk.Close();
             Directory.SetCurrentDirectory(path);
             
            
@@ -226,30 +237,32 @@ namespace daldarel
                 byte[] key = ByteConverter.GetBytes(password);
 
                 string encryptedFile = fileOut;
-                FileStream fsOuta = new FileStream(encryptedFile, FileMode.Create);
 
                 MemoryStream msOut = new MemoryStream();
 
                 //saving XML(input parameter "xmlDoc"- which is the source of encryption) into MemoryStream
                 xmlDoc.Save(msOut);
 
-                //formating encrypting algorithm(RijndaelManaged). Encryption won't work otherwise
-                RijndaelManaged rijndaelCipher = new RijndaelManaged();
-                CryptoStream csEncryptedOut = new CryptoStream(fsOuta, rijndaelCipher.CreateEncryptor(key, key), CryptoStreamMode.Write);
+                using (FileStream fsOuta = new FileStream(encryptedFile, FileMode.Create))
+                {
+                    //formating encrypting algorithm(RijndaelManaged). Encryption won't work otherwise
+                    RijndaelManaged rijndaelCipher = new RijndaelManaged();
+                    CryptoStream csEncryptedOut = new CryptoStream(fsOuta, rijndaelCipher.CreateEncryptor(key, key), CryptoStreamMode.Write);
 
-                //ncryption algorithm reads data in one byte past it is being told to, moving pointer just in case
-                msOut.Position = msOut.Position + 1;
+                    //ncryption algorithm reads data in one byte past it is being told to, moving pointer just in case
+                    msOut.Position = msOut.Position + 1;
 
-                //move pointer to the begining of character stream...
-                msOut.Position = 0;
+                    //move pointer to the begining of character stream...
+                    msOut.Position = 0;
 
-                //...writing one byte at the time into encrypted file(through Cryrpto stream) until reach beyond the end of the file
-                int data;
-                while ((data = msOut.ReadByte()) != -1)
-                    csEncryptedOut.WriteByte((byte)data);
-                msOut.Close();
-                csEncryptedOut.Close();
-                fsOuta.Close();
+                    //...writing one byte at the time into encrypted file(through Cryrpto stream) until reach beyond the end of the file
+                    int data;
+                    while ((data = msOut.ReadByte()) != -1)
+                        csEncryptedOut.WriteByte((byte)data);
+                    msOut.Close();
+                    csEncryptedOut.Close();
+                    fsOuta.Close();
+                }
             }
             catch
             {
@@ -275,18 +288,19 @@ namespace daldarel
 
 
                 string encryptedFile = fileIn;
-                FileStream fsIn = new FileStream(encryptedFile, FileMode.Open);
+                using (FileStream fsIn = new FileStream(encryptedFile, FileMode.Open))
+                {
+                    //Create a new Rijndael object with the specified key 
+                    //set the filestream
+                    RijndaelManaged rijndaelCipher = new RijndaelManaged();
+                    CryptoStream csDecryptedOut = new CryptoStream(fsIn, rijndaelCipher.CreateDecryptor(key, key), CryptoStreamMode.Read);
 
-                //Create a new Rijndael object with the specified key 
-                //set the filestream
-                RijndaelManaged rijndaelCipher = new RijndaelManaged();
-                CryptoStream csDecryptedOut = new CryptoStream(fsIn, rijndaelCipher.CreateDecryptor(key, key), CryptoStreamMode.Read);
 
+                    xmlDoc.Load(csDecryptedOut);
 
-                xmlDoc.Load(csDecryptedOut);
-
-                csDecryptedOut.Close();
-                fsIn.Close();
+                    csDecryptedOut.Close();
+                    fsIn.Close();
+                }
             }
             catch
             {

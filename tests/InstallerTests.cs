@@ -117,17 +117,20 @@ public class InstallerTests
     }
 
     [Theory]
-    [InlineData("wrong")]
-    [InlineData(null)]
-    public void UninstallAbortsAndRestartsTheApplication(string answer)
+    [InlineData("wrong", false)]
+    [InlineData(null, false)]
+    [InlineData("s3cret", true)]
+    public void UninstallAbortsAndRestartsTheApplication(string answer, bool unreadable)
     {
         string folder = InstallFolder("<config><adminPassword>s3cret</adminPassword></config>");
+        if (unreadable)
+            File.WriteAllText(Path.Combine(folder, "cfig.dat"), "not encrypted");
         List<string> titles = Machine.Answering(answer, () =>
         {
             InstallException ex = Assert.Throws<InstallException>(() => new MyInstallerClass().Uninstall(new Hashtable()));
             Assert.Equal("Uninstall Aborted!", ex.Message);
         });
-        Assert.Equal(2, titles.Count);
+        Assert.Equal(unreadable ? 1 : 2, titles.Count);
         Assert.True(Machine.ApeStarted(folder));
     }
 
