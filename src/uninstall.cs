@@ -135,11 +135,7 @@ public class MyInstallerClass : System.Configuration.Install.Installer
         XmlNode node1 = root.SelectSingleNode("./adminPassword");
         if (node1 == null)
             return;
-        object obj = InputForm.InputBox("Please enter the Administrative password", "Authentication", "");
-        
-
-
-        string passwd = obj as string;
+        string passwd = InputForm.InputBox("Please enter the Administrative password", "Authentication", "");
         if (passwd == null)
         {
             MessageBox.Show("The Admin password is required for uninstall");
@@ -148,7 +144,7 @@ public class MyInstallerClass : System.Configuration.Install.Installer
             throw new InstallException("Uninstall Aborted!");
         }
 
-        if (passwd.ToString() == node1.InnerText)
+        if (passwd == node1.InnerText)
         {
         }
         else
@@ -236,14 +232,12 @@ namespace daldarel
                 System.Text.UnicodeEncoding ByteConverter = new System.Text.UnicodeEncoding();
                 byte[] key = ByteConverter.GetBytes(password);
 
-                string encryptedFile = fileOut;
-
                 MemoryStream msOut = new MemoryStream();
 
                 //saving XML(input parameter "xmlDoc"- which is the source of encryption) into MemoryStream
                 xmlDoc.Save(msOut);
 
-                using (FileStream fsOuta = new FileStream(encryptedFile, FileMode.Create))
+                using (FileStream fsOuta = new FileStream(fileOut, FileMode.Create))
                 {
                     //formating encrypting algorithm(RijndaelManaged). Encryption won't work otherwise
                     RijndaelManaged rijndaelCipher = new RijndaelManaged();
@@ -287,8 +281,7 @@ namespace daldarel
                 byte[] key = ByteConverter.GetBytes(password);
 
 
-                string encryptedFile = fileIn;
-                using (FileStream fsIn = new FileStream(encryptedFile, FileMode.Open))
+                using (FileStream fsIn = new FileStream(fileIn, FileMode.Open))
                 {
                     //Create a new Rijndael object with the specified key 
                     //set the filestream
@@ -423,7 +416,7 @@ namespace Westwind.Windows.Dialogs
         /// <summary>
         /// Shows the dialog and returns the text entered, or null when it is cancelled or closed
         /// </summary>
-        public static object InputBox(string message, string caption, string defaultText)
+        public static string InputBox(string message, string caption, string defaultText)
         {
             using (InputForm form = new InputForm(message, caption, defaultText))
             {
