@@ -69,13 +69,13 @@ public class MyInstallerClass : System.Configuration.Install.Installer
 
 
         RegistryKey rk1 = Registry.LocalMachine.OpenSubKey("Software\\ape");
-        string path1 = "\"" + rk1.GetValue("path").ToString() + "\"";
+        string quotedPath = "\"" + rk1.GetValue("path").ToString() + "\"";
         rk1.Close();
         try
         {
             Process p = new Process();
             p.StartInfo.FileName = "cacls.exe";
-            p.StartInfo.Arguments = path1 + " /T /E /G Users:F";
+            p.StartInfo.Arguments = quotedPath + " /T /E /G Users:F";
             p.Start();
             p.WaitForExit();
             p.Close();
@@ -132,8 +132,8 @@ public class MyInstallerClass : System.Configuration.Install.Installer
             Process.Start("ape.exe");
             throw new InstallException("Uninstall Aborted!");
         }
-        XmlNode node1 = root.SelectSingleNode("./adminPassword");
-        if (node1 == null)
+        XmlNode adminPasswordNode = root.SelectSingleNode("./adminPassword");
+        if (adminPasswordNode == null)
             return;
         string passwd = InputForm.InputBox("Please enter the Administrative password", "Authentication", "");
         if (passwd == null)
@@ -144,7 +144,7 @@ public class MyInstallerClass : System.Configuration.Install.Installer
             throw new InstallException("Uninstall Aborted!");
         }
 
-        if (passwd == node1.InnerText)
+        if (passwd == adminPasswordNode.InnerText)
         {
         }
         else
@@ -237,11 +237,11 @@ namespace daldarel
                 //saving XML(input parameter "xmlDoc"- which is the source of encryption) into MemoryStream
                 xmlDoc.Save(msOut);
 
-                using (FileStream fsOuta = new FileStream(fileOut, FileMode.Create))
+                using (FileStream fsOut = new FileStream(fileOut, FileMode.Create))
                 {
                     //formating encrypting algorithm(RijndaelManaged). Encryption won't work otherwise
                     RijndaelManaged rijndaelCipher = new RijndaelManaged();
-                    CryptoStream csEncryptedOut = new CryptoStream(fsOuta, rijndaelCipher.CreateEncryptor(key, key), CryptoStreamMode.Write);
+                    CryptoStream csEncryptedOut = new CryptoStream(fsOut, rijndaelCipher.CreateEncryptor(key, key), CryptoStreamMode.Write);
 
                     //ncryption algorithm reads data in one byte past it is being told to, moving pointer just in case
                     msOut.Position = msOut.Position + 1;
@@ -255,7 +255,7 @@ namespace daldarel
                         csEncryptedOut.WriteByte((byte)data);
                     msOut.Close();
                     csEncryptedOut.Close();
-                    fsOuta.Close();
+                    fsOut.Close();
                 }
             }
             catch
