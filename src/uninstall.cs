@@ -144,10 +144,7 @@ public class MyInstallerClass : System.Configuration.Install.Installer
             throw new InstallException("Uninstall Aborted!");
         }
 
-        if (passwd == adminPasswordNode.InnerText)
-        {
-        }
-        else
+        if (passwd != adminPasswordNode.InnerText)
         {
             MessageBox.Show("Password Incorrect!");
             Directory.SetCurrentDirectory(path);
